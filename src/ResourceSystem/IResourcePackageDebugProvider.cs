@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace GalsaNia.ResourceSystem
+{
+    public interface IResourcePackageDebugProvider
+    {
+        AssetBundleDataJob GetPackageData(string name);
+        IEnumerable<AssetBundleDataJob> GetLoadedPackages();
+    }
+}
