@@ -1,0 +1,8 @@
+namespace GalsaNia.JobSystem
+{
+    public interface IAsyncOp
+    {
+        bool IsDone { get; }
+        float Progress { get; }
+    }
+}
