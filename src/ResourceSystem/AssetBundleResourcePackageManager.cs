@@ -88,7 +88,7 @@ namespace GalsaNia.ResourceSystem
 
         private string GetBundleFileName(string name)
         {
-            string fileName = null;
+            string fileName = Path.Combine(Application.streamingAssetsPath, name.ToLower());
             return fileName;
         }
 
