@@ -164,7 +164,26 @@ namespace GalsaNia.ResourceSystem
 
         public IAsyncOp RequestScene(string name, string requester = null)
         {
-            return null;
+            if (!_scenes.ContainsKey(name))
+            {
+                var bundleFileName = GetBundleFileName(name);
+
+                if (File.Exists(bundleFileName))
+                {
+                    var job = _jobSystem.CreateMainThreadJob<AssetBundleDataJob>("[AB] " + name);
+                    job.AssetBundleFileName = bundleFileName;
+                    job.IsSceneBundle = true;
+                    _scenes.Add(name, job);
+                }
+                else
+                {
+                    Debug.LogError("The requested scene Bundle '" + name + "' does not exist!");
+                    return null;
+                }
+            }
+
+            _scenes[name].AddRequester(requester);
+            return _scenes[name];
         }
 
         public bool SceneExists(string name)

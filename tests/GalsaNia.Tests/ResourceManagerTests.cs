@@ -21,6 +21,7 @@ namespace GalsaNia.Tests
             WriteBundle("hero", "{'assets': [{'path': 'Assets/Characters/Hero/hero.png', 'type': 'UnityEngine.Object'}, "
                 + "{'path': 'Assets/Characters/Hero/sword.png', 'type': 'UnityEngine.Object'}, "
                 + "{'path': 'Assets/Characters/Hero/hero.shadervariants', 'type': 'UnityEngine.ShaderVariantCollection'}]}");
+            WriteBundle("forest", "{'scenes': ['Assets/Scenes/Forest.unity', 'Assets/Scenes/Cave.unity']}");
             _manager = new AssetBundleResourcePackageManager(_jobs);
         }
 
@@ -81,6 +82,8 @@ namespace GalsaNia.Tests
             Initialize();
             Assert.Null(_manager.RequestPackage("Villain"));
             Assert.Contains("The requested Bundle 'Villain' does not exist!", _log.ToString());
+            Assert.Null(_manager.RequestScene("Desert"));
+            Assert.Contains("'Desert' does not exist!", _log.ToString());
             Assert.Throws<Exception>(() => _manager.GetAsset<UnityEngine.Object>("Villain", "villain.png"));
         }
 
@@ -105,15 +108,32 @@ namespace GalsaNia.Tests
         }
 
         [Fact]
+        public void SceneBundleStaysUntilItsLastRequesterReleasesIt()
+        {
+            _manager.RequestScene("Forest", "a");
+            _manager.RequestScene("Forest", "b");
+            RunUntil(() => _manager.IsSceneLoaded("Forest"));
+            Assert.True(_manager.SceneExists("Forest"));
+            Assert.True(_manager.SceneExists("Cave"));
+            Assert.False(_manager.SceneExists("Desert"));
+
+            _manager.ReleaseScene("Forest", "a");
+            Assert.True(_manager.IsSceneLoaded("Forest"));
+            _manager.ReleaseScene("Forest", "b");
+            Assert.False(_manager.IsSceneLoaded("Forest"));
+        }
+
+        [Fact]
         public void DebugProviderShowsWhatIsLoaded()
         {
             Initialize();
             var hero = _manager.RequestPackage("Hero");
-            RunUntil(() => _manager.IsPackageLoaded("Hero"));
+            _manager.RequestScene("Forest");
+            RunUntil(() => _manager.IsSceneLoaded("Forest") && _manager.IsPackageLoaded("Hero"));
 
             var debug = (IResourcePackageDebugProvider)_manager;
             Assert.Same(hero, debug.GetPackageData("Hero"));
-            Assert.Equal(new[] { "[AB] Hero" }, debug.GetLoadedPackages().Select(p => p.Name));
+            Assert.Equal(new[] { "[AB] Hero", "[AB] Forest" }, debug.GetLoadedPackages().Select(p => p.Name));
         }
     }
 }
