@@ -135,5 +135,14 @@ namespace GalsaNia.Tests
             Assert.Same(hero, debug.GetPackageData("Hero"));
             Assert.Equal(new[] { "[AB] Hero", "[AB] Forest" }, debug.GetLoadedPackages().Select(p => p.Name));
         }
+
+        [Fact]
+        public void ExampleLoadsTheNamedPackages()
+        {
+            GalsaNia.Example.Program.Main(new[] { _folder, "Hero", "Villain" });
+            Assert.Contains("Package Hero in Assets/Characters/Hero", _log.ToString());
+            Assert.Contains("Hero: sword", _log.ToString());
+            Assert.Contains("The requested Bundle 'Villain' does not exist!", _log.ToString());
+        }
     }
 }
