@@ -21,7 +21,7 @@ namespace GalsaNia.Tests
             WriteBundle("hero", "{'assets': [{'path': 'Assets/Characters/Hero/hero.png', 'type': 'UnityEngine.Object'}, "
                 + "{'path': 'Assets/Characters/Hero/sword.png', 'type': 'UnityEngine.Object'}, "
                 + "{'path': 'Assets/Characters/Hero/hero.shadervariants', 'type': 'UnityEngine.ShaderVariantCollection'}]}");
-            WriteBundle("forest", "{'scenes': ['Assets/Scenes/Forest.unity', 'Assets/Scenes/Cave.unity']}");
+            WriteBundle("forest", "{'assets': [{'path': 'Assets/Scenes/tree.png', 'type': 'UnityEngine.Object'}], 'scenes': ['Assets/Scenes/Forest.unity', 'Assets/Scenes/Cave.unity']}");
             _manager = new AssetBundleResourcePackageManager(_jobs);
         }
 
@@ -110,9 +110,11 @@ namespace GalsaNia.Tests
         [Fact]
         public void SceneBundleStaysUntilItsLastRequesterReleasesIt()
         {
-            _manager.RequestScene("Forest", "a");
+            var forest = (AssetBundleDataJob)_manager.RequestScene("Forest", "a");
             _manager.RequestScene("Forest", "b");
             RunUntil(() => _manager.IsSceneLoaded("Forest"));
+            // A scene bundle loads no assets.
+            Assert.Throws<ArgumentNullException>(() => forest.GetAssets<UnityEngine.Object>(null));
             Assert.True(_manager.SceneExists("Forest"));
             Assert.True(_manager.SceneExists("Cave"));
             Assert.False(_manager.SceneExists("Desert"));
