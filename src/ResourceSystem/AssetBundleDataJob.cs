@@ -22,6 +22,7 @@ namespace GalsaNia.ResourceSystem
         private string[] _assetNames;
         protected List<Action> _postActions = new List<Action>();
         private List<string> _requesters = new List<string>();
+        private bool _unloaded;
 
         public AssetBundleDataJob()
         {
@@ -83,6 +84,13 @@ namespace GalsaNia.ResourceSystem
 
             foreach (var postAction in _postActions)
                 postAction();
+
+            // Released while it was loading: unload it now that the load has ended.
+            if (_unloaded)
+            {
+                _assets = null;
+                _bundle.Unload(true);
+            }
         }
 
         public void AddPostAction(Action action)
@@ -93,7 +101,7 @@ namespace GalsaNia.ResourceSystem
         public T GetAsset<T>(string name) where T : Object
         {
             if (!string.IsNullOrEmpty(BasePathName))
-                name = Path.Combine(BasePathName, name);
+                name = Path.Combine(BasePathName, name).Replace('\\', '/');
             return _bundle.LoadAsset<T>(name);
         }
 
@@ -104,13 +112,15 @@ namespace GalsaNia.ResourceSystem
 
         public bool HasScene(string sceneName)
         {
-            return _bundle.GetAllScenePaths().Any(p => Path.GetFileNameWithoutExtension(p) == sceneName);
+            return _bundle != null && _bundle.GetAllScenePaths().Any(p => Path.GetFileNameWithoutExtension(p) == sceneName);
         }
 
         public void Unload()
         {
             _assets = null;
-            _bundle.Unload(true);
+            _unloaded = true;
+            if (IsDone && _bundle != null)
+                _bundle.Unload(true);
         }
     }
 }

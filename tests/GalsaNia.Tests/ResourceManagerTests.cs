@@ -105,6 +105,13 @@ namespace GalsaNia.Tests
             Assert.False(_manager.IsPackageLoaded("Hero"));
             Assert.Equal(new[] { "Hero" }, released);
             Assert.Null(op.GetAsset<UnityEngine.Object>("hero.png"));
+
+            // Released before it has loaded: its bundle is unloaded once it is read.
+            op = (AssetBundleDataJob)_manager.RequestPackage("Hero", "a");
+            _manager.ReleasePackage("Hero", "a");
+            Assert.False(_manager.IsPackageLoaded("Hero"));
+            RunUntil(() => op.IsDone);
+            Assert.Null(op.GetAsset<UnityEngine.Object>("hero.png"));
         }
 
         [Fact]
@@ -112,6 +119,7 @@ namespace GalsaNia.Tests
         {
             var forest = (AssetBundleDataJob)_manager.RequestScene("Forest", "a");
             _manager.RequestScene("Forest", "b");
+            Assert.False(_manager.SceneExists("Forest"));
             RunUntil(() => _manager.IsSceneLoaded("Forest"));
             // A scene bundle loads no assets.
             Assert.Throws<ArgumentNullException>(() => forest.GetAssets<UnityEngine.Object>(null));
