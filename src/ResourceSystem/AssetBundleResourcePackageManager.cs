@@ -88,8 +88,7 @@ namespace GalsaNia.ResourceSystem
 
         private string GetBundleFileName(string name)
         {
-            string fileName = Path.Combine(Application.streamingAssetsPath, name.ToLower());
-            return fileName;
+            return Path.Combine(Application.streamingAssetsPath, name.ToLower());
         }
 
         private string GetBasePathName(string name)
